@@ -1,0 +1,114 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Npgsql;
+using Xunit;
+
+namespace UnholdEmployee.Tests
+{
+    /// <summary>
+    /// Each test puts its own rows into the tables, runs the built program under mono as a user
+    /// does, and reads back the mail stand-in's outbox and MAIL_SENT. Needs stubs/start first.
+    /// </summary>
+    public class UnholdEmployeeTests : IDisposable
+    {
+        static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
+        static readonly string Exe = Path.Combine(Root, "src", "bin", "Debug", "net48", "UnholdEmployee.exe");
+        static readonly string Outbox = Path.Combine(Root, "stubs", "outbox");
+
+        readonly NpgsqlConnection db;
+
+        public UnholdEmployeeTests()
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(Exe);
+            db = new NpgsqlConnection(config.ConnectionStrings.ConnectionStrings["HRMS"].ConnectionString);
+            db.Open();
+            foreach (var table in new[] { "HTM_PAYROLL_HOLD_MAST", "HTM_EMPLOYEE", "HTM_BRANCH_SUPERVISOR", "HTT_COMMUNICATION", "HTM_BRANCH_TLOG" })
+                Exec("DELETE FROM " + table);
+        }
+
+        public void Dispose()
+        {
+            db.Dispose();
+        }
+
+        [Fact]
+        public void MailsEachDivisionsCfoItsEmployeesAndFlagsThem()
+        {
+            Cfo("D1", "TCRP", "9", "EMAIL - OFFICIAL", "cfo.one@company.example");
+            Cfo("D2", "CRPO", "9", "EMAIL - OFFICIAL", "cfo.two@company.example");
+            Hold("E1", "D1", "UNHOLD", "202611", null, "Documents received");
+            Hold("E2", "D1", "UNHOLD", "202611", "N", "Audit cleared");
+            Hold("E3", "D2", "UNHOLD", "202611", null, "Rejoined duty");
+
+            var mails = Run();
+
+            Assert.Equal(2, mails.Length);
+            var one = Assert.Single(mails, m => m.Contains("To: cfo.one@company.example\n"));
+            Assert.Contains(Listed("E1", "Documents received"), one);
+            Assert.Contains(Listed("E2", "Audit cleared"), one);
+            Assert.DoesNotContain("E3-", one);
+            var two = Assert.Single(mails, m => m.Contains("To: cfo.two@company.example\n"));
+            Assert.Contains(Listed("E3", "Rejoined duty"), two);
+            Assert.DoesNotContain("E1-", two);
+            Assert.All(new[] { "E1", "E2", "E3" }, e => Assert.Equal("Y", MailSent(e, "202611")));
+        }
+
+        static string FindRoot(string dir)
+        {
+            while (!Directory.Exists(Path.Combine(dir, "stubs")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            return dir;
+        }
+
+        static string Listed(string emp, string remarks)
+        {
+            return "<td class='dtl1'>" + emp + "-Name of " + emp + "</td><td class='dtl2'>" + remarks + "</td>";
+        }
+
+        void Exec(string sql, params object[] values)
+        {
+            using (var cmd = new NpgsqlCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        void Hold(string emp, string division, string status, string period, string mailSent, string remarks)
+        {
+            Exec("INSERT INTO HTM_EMPLOYEE (EMP_CODE, FULL_NAME) SELECT @p0, @p1 WHERE NOT EXISTS (SELECT 1 FROM HTM_EMPLOYEE WHERE EMP_CODE=@p0)", emp, "Name of " + emp);
+            Exec("INSERT INTO HTM_PAYROLL_HOLD_MAST (EMP_CODE, DIVISION_CODE, STATUS, PAYROLL_PERIOD_ID, MAIL_SENT, UNHOLD_REMARKS) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
+                 emp, division, status, period, mailSent, remarks);
+        }
+
+        void Cfo(string division, string branch, string activity, string communicationType, string address)
+        {
+            Exec("INSERT INTO HTM_BRANCH_SUPERVISOR (BRANCH_CODE, REGION_CODE, DIVISION_CODE, DIVISIONAL_CFO) VALUES (@p0, @p0, @p1, @p2)", branch, division, "CFO-" + division);
+            Exec("INSERT INTO HTM_BRANCH_TLOG (BRANCH_CODE, BRANCH_ACTIVITY) VALUES (@p0, @p1)", branch, activity);
+            Exec("INSERT INTO HTT_COMMUNICATION (EMP_CODE, COMMUNICATION_TYPE, COMM_VALUE) VALUES (@p0, @p1, @p2)", "CFO-" + division, communicationType, address);
+        }
+
+        string[] Run()
+        {
+            if (Directory.Exists(Outbox))
+                Directory.Delete(Outbox, true);
+            using (var program = Process.Start(new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false }))
+                program.WaitForExit();
+            return Directory.Exists(Outbox) ? Directory.GetFiles(Outbox).Select(File.ReadAllText).ToArray() : new string[0];
+        }
+
+        string MailSent(string emp, string period)
+        {
+            using (var cmd = new NpgsqlCommand("SELECT MAIL_SENT FROM HTM_PAYROLL_HOLD_MAST WHERE EMP_CODE=@p0 AND PAYROLL_PERIOD_ID=@p1", db))
+            {
+                cmd.Parameters.AddWithValue("p0", emp);
+                cmd.Parameters.AddWithValue("p1", period);
+                return cmd.ExecuteScalar() as string;
+            }
+        }
+    }
+}
