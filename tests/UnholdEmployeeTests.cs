@@ -56,6 +56,46 @@ namespace UnholdEmployee.Tests
             Assert.All(new[] { "E1", "E2", "E3" }, e => Assert.Equal("Y", MailSent(e, "202611")));
         }
 
+        [Fact]
+        public void ListsAndFlagsOnlyUnmailedUnholdRowsOfTheListedPeriod()
+        {
+            Cfo("D1", "TCRP", "9", "EMAIL - OFFICIAL", "cfo.one@company.example");
+            Hold("E1", "D1", "UNHOLD", "202611", null, "Released now");
+            Hold("E1", "D1", "HOLD", "202610", null, "Other period held");
+            Hold("E2", "D1", "HOLD", "202611", null, "Still held");
+            Hold("E3", "D1", "UNHOLD", "202611", "Y", "Mailed before");
+
+            var mail = Assert.Single(Run());
+
+            Assert.Contains(Listed("E1", "Released now"), mail);
+            Assert.DoesNotContain("Other period held", mail);
+            Assert.DoesNotContain("Still held", mail);
+            Assert.DoesNotContain("Mailed before", mail);
+            Assert.Equal("Y", MailSent("E1", "202611"));
+            Assert.Null(MailSent("E1", "202610"));
+            Assert.Null(MailSent("E2", "202611"));
+            Assert.Equal("Y", MailSent("E3", "202611"));
+            Assert.Empty(Run());
+        }
+
+        [Fact]
+        public void LeavesDivisionsWithoutASentMailUnflaggedForALaterRun()
+        {
+            Cfo("D1", "TCRP", "9", "EMAIL - OFFICIAL", "cfo.one@company.example");
+            Cfo("D2", "XXXX", "9", "EMAIL - OFFICIAL", "cfo.two@company.example");
+            Cfo("D3", "CRPO", "1", "EMAIL - OFFICIAL", "cfo.three@company.example");
+            Cfo("D4", "PCRP", "9", "EMAIL - PERSONAL", "cfo.four@company.example");
+            Cfo("D5", "LHO", "9", "EMAIL - OFFICIAL", "no address");
+            foreach (var n in new[] { "1", "2", "3", "4", "5" })
+                Hold("E" + n, "D" + n, "UNHOLD", "202611", null, "Released");
+
+            var mail = Assert.Single(Run());
+
+            Assert.Contains("To: cfo.one@company.example\n", mail);
+            Assert.Equal("Y", MailSent("E1", "202611"));
+            Assert.All(new[] { "E2", "E3", "E4", "E5" }, e => Assert.Null(MailSent(e, "202611")));
+        }
+
         static string FindRoot(string dir)
         {
             while (!Directory.Exists(Path.Combine(dir, "stubs")))
