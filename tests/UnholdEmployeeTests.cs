@@ -108,14 +108,18 @@ namespace UnholdEmployee.Tests
             return "<td class='dtl1'>" + emp + "-Name of " + emp + "</td><td class='dtl2'>" + remarks + "</td>";
         }
 
+        NpgsqlCommand Command(string sql, object[] values)
+        {
+            var cmd = new NpgsqlCommand(sql, db);
+            for (int i = 0; i < values.Length; i++)
+                cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+            return cmd;
+        }
+
         void Exec(string sql, params object[] values)
         {
-            using (var cmd = new NpgsqlCommand(sql, db))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+            using (var cmd = Command(sql, values))
                 cmd.ExecuteNonQuery();
-            }
         }
 
         void Hold(string emp, string division, string status, string period, string mailSent, string remarks)
@@ -143,12 +147,8 @@ namespace UnholdEmployee.Tests
 
         string MailSent(string emp, string period)
         {
-            using (var cmd = new NpgsqlCommand("SELECT MAIL_SENT FROM HTM_PAYROLL_HOLD_MAST WHERE EMP_CODE=@p0 AND PAYROLL_PERIOD_ID=@p1", db))
-            {
-                cmd.Parameters.AddWithValue("p0", emp);
-                cmd.Parameters.AddWithValue("p1", period);
+            using (var cmd = Command("SELECT MAIL_SENT FROM HTM_PAYROLL_HOLD_MAST WHERE EMP_CODE=@p0 AND PAYROLL_PERIOD_ID=@p1", new object[] { emp, period }))
                 return cmd.ExecuteScalar() as string;
-            }
         }
     }
 }
