@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Data;
 using System.Collections.Generic;
+using System.Net;
 
 using Oracle.DataAccess.Client;
 
@@ -56,9 +57,9 @@ namespace UnholdEmployee
 
                             foreach (DataRow dr in ds.Tables[0].AsEnumerable().Where(x => x.Field<string>("DIVISION_CODE") == division))
                             {
-                                // Values are concatenated into HTML unescaped. A remark containing
-                                // markup changes the mail layout.
-                                strTbl += "<tr><td class='dtl1'>" + dr["EMP_CODE"].ToString() + "-" + dr["FULL_NAME"].ToString() + "</td><td class='dtl2'>" + dr["UNHOLD_REMARKS"].ToString() + "</td></tr>";
+                                // Values are HTML-encoded, so markup in a name or remark shows as
+                                // text and leaves the mail layout as it is.
+                                strTbl += "<tr><td class='dtl1'>" + WebUtility.HtmlEncode(dr["EMP_CODE"].ToString()) + "-" + WebUtility.HtmlEncode(dr["FULL_NAME"].ToString()) + "</td><td class='dtl2'>" + WebUtility.HtmlEncode(dr["UNHOLD_REMARKS"].ToString()) + "</td></tr>";
                             }
                             strTbl += "</table>";
 
