@@ -77,9 +77,9 @@ namespace UnholdEmployee
                             string status = sendEmail(fromEmail, replyEmail, toEmail, ccEmail, bccEmail, emailSubject, emailBody);
 
                             // Rows are flagged only when the mail service reply, trimmed, is
-                            // exactly "SENT". Any other reply leaves MAIL_SENT at 'N', so the same
-                            // division is mailed again on the next run.
-                            if (status.Trim() == "SENT")
+                            // exactly "SENT". Any other reply, or none, leaves MAIL_SENT at 'N', so
+                            // the same division is mailed again on the next run.
+                            if (status != null && status.Trim() == "SENT")
                             {
                                 // Re-runs the division filter over the rows loaded at start. Rows
                                 // that became UNHOLD after the SELECT are not flagged here, so
@@ -89,7 +89,7 @@ namespace UnholdEmployee
                                     try
                                     {
                                         // Each employee gets its own transaction. A failing update
-                                        // is rolled back and the loop moves on, so one bad row
+                                        // is rolled back and reported, the loop moves on, so one bad row
                                         // leaves the others flagged. That row stays unflagged and
                                         // is mailed again next run.
                                         obj.Trans_Begin();
@@ -106,22 +106,27 @@ namespace UnholdEmployee
                                     catch (Exception e)
                                     {
                                         obj.Trans_Rollback();
+                                        Console.Error.WriteLine(e);
+                                        Environment.ExitCode = 1;
                                     }
                                 }
                             }
                         }
                     }
                 }
-                // Nothing is returned, so errors are swallowed by the outer catch. A failure in
-                // the query or a lookup ends the whole run silently. Divisions already handled
-                // keep their flags.
+                // A failure in the query, a lookup or a mail call ends the whole run; the outer
+                // catch writes it to standard error and the exit code is 1. Divisions already
+                // handled keep their flags.
                 ds = null;
             }
             catch (Exception e)
-            { }
+            {
+                Console.Error.WriteLine(e);
+                Environment.ExitCode = 1;
+            }
             finally
             {
-                // Runs even after a swallowed exception, so the connection is released on every
+                // Runs even after a reported exception, so the connection is released on every
                 // exit path.
                 obj.closecon();
             }
